@@ -217,7 +217,9 @@ partial class ConverterSuiteForm
         this._searchBox.Dock = System.Windows.Forms.DockStyle.Top;
         this._searchBox.Location = new System.Drawing.Point(12, 28);
         this._searchBox.Name = "_searchBox";
+#if NETCOREAPP3_0_OR_GREATER
         this._searchBox.PlaceholderText = "Search by package, category, or XML file...";
+#endif
         this._searchBox.Size = new System.Drawing.Size(231, 23);
         this._searchBox.TabIndex = 0;
         // 
