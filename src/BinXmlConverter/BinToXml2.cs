@@ -41,6 +41,8 @@ public sealed class BinToXml2 : LegacyConverter
     {
         var (headers, achieves) = Achieve.ImportFromXml(XmlFile("Achieve/Achieve.xml"), XmlFile("Achieve/AchieveHeader.xml"));
         Achieve.WriteToBinary(BinFile("Achieve.bin"), headers, achieves);
+    }
+
     private void MapNpcToXML_Click()
     {
         MapNpcPackage.ExportToXml(XmlFile("MapNpc/MapNpc.xml"), MapNpcPackage.ReadFromBinary(DataFile("MapNpc.bin")));
