@@ -54,4 +54,54 @@ public sealed class BinToXml : LegacyConverter
     {
         DigimonParcelPackage.WriteToBinary(BinFile("DigimonParcel.bin"), DigimonParcelPackage.ImportFromXml(XmlFile("DigimonParcel/DigimonParcel.xml")));
     }
+
+    private void Digimon_ListToXml_Click()
+    {
+        DigimonListPackage.ExportToXml(XmlFile("Digimon_List/DigimonList.xml"), DigimonListPackage.ReadFromBinary(DataFile("Digimon_List.bin")));
+    }
+
+    private void Digimon_ListToBin_Click()
+    {
+        DigimonListPackage.WriteToBinary(BinFile("Digimon_List.bin"), DigimonListPackage.ImportFromXml(XmlFile("Digimon_List/DigimonList.xml")));
+    }
+
+    private void AddExpToXml_Click()
+    {
+        AddExpPackage.ExportToXml(XmlFile("AddExp/AddExp.xml"), AddExpPackage.ReadFromBinary(DataFile("AddExp.bin")));
+    }
+
+    private void AddExpToBin_Click()
+    {
+        AddExpPackage.WriteToBinary(BinFile("AddExp.bin"), AddExpPackage.ImportFromXml(XmlFile("AddExp/AddExp.xml")));
+    }
+
+    private void ModelToXml_Click()
+    {
+        ModelInfo.ExportToXml(XmlFile("Model.xml"), ModelInfo.ReadFromBinary(DataFile("Model.dat")));
+    }
+
+    private void ModelToBin_Click()
+    {
+        ModelInfo.WriteToBinary(BinFile("Model.dat"), ModelInfo.ImportFromXml(XmlFile("Model.xml")));
+    }
+
+    private void RideToXml_Click()
+    {
+        RidePackage.ExportToXml(XmlFile("Ride/Ride.xml"), RidePackage.ReadFromBinary(DataFile("Ride.bin")));
+    }
+
+    private void RideToBin_Click()
+    {
+        RidePackage.WriteToBinary(BinFile("Ride.bin"), RidePackage.ImportFromXml(XmlFile("Ride/Ride.xml")));
+    }
+
+    private void BuffToXml_Click()
+    {
+        BuffPackage.ExportToXml(XmlFile("Buff/Buff.xml"), BuffPackage.ReadFromBinary(DataFile("Buff.bin")));
+    }
+
+    private void BuffToBinClick()
+    {
+        BuffPackage.WriteToBinary(BinFile("Buff.bin"), BuffPackage.ImportFromXml(XmlFile("Buff/Buff.xml")));
+    }
 }
