@@ -54,4 +54,14 @@ public sealed class BinToXml : LegacyConverter
     {
         DigimonParcelPackage.WriteToBinary(BinFile("DigimonParcel.bin"), DigimonParcelPackage.ImportFromXml(XmlFile("DigimonParcel/DigimonParcel.xml")));
     }
+
+    private void ItemListToXml_Click()
+    {
+        ItemList.ExportToXml(XmlFile("ItemList"), ItemList.ReadFromBinary(DataFile("ItemList.bin")));
+    }
+
+    private void ItemListToBin_Click()
+    {
+        ItemList.WriteToBinary(BinFile("ItemList.bin"), ItemList.ImportFromXml(XmlFile("ItemList")));
+    }
 }
