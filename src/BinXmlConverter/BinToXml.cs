@@ -104,4 +104,14 @@ public sealed class BinToXml : LegacyConverter
     {
         BuffPackage.WriteToBinary(BinFile("Buff.bin"), BuffPackage.ImportFromXml(XmlFile("Buff/Buff.xml")));
     }
+
+    private void ItemListToXml_Click()
+    {
+        ItemList.ExportToXml(XmlFile("ItemList"), ItemList.ReadFromBinary(DataFile("ItemList.bin")));
+    }
+
+    private void ItemListToBin_Click()
+    {
+        ItemList.WriteToBinary(BinFile("ItemList.bin"), ItemList.ImportFromXml(XmlFile("ItemList")));
+    }
 }
