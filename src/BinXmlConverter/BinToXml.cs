@@ -54,4 +54,14 @@ public sealed class BinToXml : LegacyConverter
     {
         DigimonParcelPackage.WriteToBinary(BinFile("DigimonParcel.bin"), DigimonParcelPackage.ImportFromXml(XmlFile("DigimonParcel/DigimonParcel.xml")));
     }
+
+    private void DMBaseToXml_Click()
+    {
+        DMBasePackage.ExportToXml(XmlFile("DMBase"), DMBasePackage.ReadFromBinary(DataFile("DMBase.bin")));
+    }
+
+    private void DMBaseToBin_Click()
+    {
+        DMBasePackage.WriteToBinary(BinFile("DMBase.bin"), DMBasePackage.ImportFromXml(XmlFile("DMBase")));
+    }
 }
