@@ -114,4 +114,14 @@ public sealed class BinToXml : LegacyConverter
     {
         ItemList.WriteToBinary(BinFile("ItemList.bin"), ItemList.ImportFromXml(XmlFile("ItemList")));
     }
+
+    private void DMBaseToXml_Click()
+    {
+        DMBasePackage.ExportToXml(XmlFile("DMBase"), DMBasePackage.ReadFromBinary(DataFile("DMBase.bin")));
+    }
+
+    private void DMBaseToBin_Click()
+    {
+        DMBasePackage.WriteToBinary(BinFile("DMBase.bin"), DMBasePackage.ImportFromXml(XmlFile("DMBase")));
+    }
 }
