@@ -54,4 +54,24 @@ public sealed class BinToXml : LegacyConverter
     {
         DigimonParcelPackage.WriteToBinary(BinFile("DigimonParcel.bin"), DigimonParcelPackage.ImportFromXml(XmlFile("DigimonParcel/DigimonParcel.xml")));
     }
+
+    private void EventToXml_Click()
+    {
+        EventTotal.ExportToXml(XmlFile("Event"), EventTotal.ReadFromBinary(DataFile("Event.bin")));
+    }
+
+    private void EventToBin_Click()
+    {
+        EventTotal.WriteToBinary(BinFile("Event.bin"), EventTotal.ImportFromXml(XmlFile("Event")));
+    }
+
+    private void GotchaToXml_Click()
+    {
+        GotchaPackage.ExportToXml(XmlFile("Gotcha"), GotchaPackage.ReadFromBinary(DataFile("Gotcha.bin")));
+    }
+
+    private void GotchaToBin_Click()
+    {
+        GotchaPackage.WriteToBinary(BinFile("Gotcha.bin"), GotchaPackage.ImportFromXml(XmlFile("Gotcha")));
+    }
 }
