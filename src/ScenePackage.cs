@@ -469,9 +469,9 @@ public static class ScenePackage
 
     private static void WriteElement(XmlWriter writer, string name, object value)
     {
-        // InvariantCulture keeps floats written with '.' so that float.Parse on import reads them
-        // back under any locale.
-        writer.WriteElementString(name, Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty);
+        // InvariantCulture keeps floats written with '.', and "R" with every digit they need, so
+        // that float.Parse on import reads them back exactly under any locale.
+        writer.WriteElementString(name, value is float single ? single.ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty);
     }
 
     private static void WriteStringElement(XmlWriter writer, string name, string value)

@@ -139,7 +139,7 @@ namespace BinXmlConverter.Classes
                             new XElement("s_nUI_Y", entry.s_nUI_Y.ToString(CultureInfo.InvariantCulture)),
                             new XElement("s_fGaussianBlur",
                                 entry.s_fGaussianBlur.Select(value =>
-                                    new XElement("Value", value.ToString(CultureInfo.InvariantCulture))))))));
+                                    new XElement("Value", value.ToString("R", CultureInfo.InvariantCulture))))))));
         }
 
         /// <summary>
