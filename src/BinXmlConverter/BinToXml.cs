@@ -54,4 +54,14 @@ public sealed class BinToXml : LegacyConverter
     {
         DigimonParcelPackage.WriteToBinary(BinFile("DigimonParcel.bin"), DigimonParcelPackage.ImportFromXml(XmlFile("DigimonParcel/DigimonParcel.xml")));
     }
+
+    private void PassiveAbilityToXml_Click()
+    {
+        PassiveAbilityPackage.ExportToXml(XmlFile("Passive_Ability/PassiveAbility.xml"), PassiveAbilityPackage.ReadFromBinary(DataFile("Passive_Ability.bin")));
+    }
+
+    private void PassiveAbilityToBin_Click()
+    {
+        PassiveAbilityPackage.WriteToBinary(BinFile("Passive_Ability.bin"), PassiveAbilityPackage.ImportFromXml(XmlFile("Passive_Ability/PassiveAbility.xml")));
+    }
 }

@@ -7,4 +7,119 @@ namespace BinXmlConverter;
 /// </summary>
 public sealed class BinToXml2 : LegacyConverter
 {
+    private void QuestsToXml_Click()
+    {
+        QuestPackage.ExportToXml(QuestPackage.ReadFromBinary(DataFile("Quest.bin")), XmlFile("Quest/Quest.xml"));
+    }
+
+    private void QuestToBin_Click()
+    {
+        QuestPackage.WriteToBinary(BinFile("Quest.bin"), QuestPackage.ImportFromXml(XmlFile("Quest/Quest.xml")));
+    }
+
+    private void RewardToXml_Click()
+    {
+        RewardPackage.ExportToXml(XmlFile("Reward/Reward.xml"), RewardPackage.ReadFromBinary(DataFile("Reward.bin")));
+    }
+
+    private void RewardToBin_Click()
+    {
+        RewardPackage.WriteToBinary(BinFile("Reward.bin"), RewardPackage.ImportFromXml(XmlFile("Reward/Reward.xml")));
+    }
+
+    private void TacticsToXml_Click()
+    {
+        TacticsPackage.ExportToXml(XmlFile("Tactics"), TacticsPackage.ReadFromBinary(DataFile("Tactics.bin")));
+    }
+
+    private void TacticsToBin_Click()
+    {
+        TacticsPackage.WriteToBinary(BinFile("Tactics.bin"), TacticsPackage.ImportFromXml(XmlFile("Tactics")));
+    }
+
+    private void TalkToXml_Click()
+    {
+        var (digimon, events, messages, tips, loadingTips) = TalkPackage.ReadFromBinary(DataFile("Talk.bin"));
+        TalkPackage.ExportToXml(XmlFile("Talk/TalkDigimon.xml"), XmlFile("Talk/TalkEvent.xml"), XmlFile("Talk/TalkMessage.xml"), XmlFile("Talk/TalkTip.xml"), XmlFile("Talk/TalkLoadingTip.xml"), digimon, events, messages, tips, loadingTips);
+    }
+
+    private void button26_Click()
+    {
+        var (digimon, events, messages, tips, loadingTips) = TalkPackage.ImportFromXml(XmlFile("Talk/TalkDigimon.xml"), XmlFile("Talk/TalkEvent.xml"), XmlFile("Talk/TalkMessage.xml"), XmlFile("Talk/TalkTip.xml"), XmlFile("Talk/TalkLoadingTip.xml"));
+        TalkPackage.WriteToBinary(BinFile("Talk.bin"), digimon, events, messages, tips, loadingTips);
+    }
+
+    private void TimeChargeToXml_Click()
+    {
+        TimeChargePackage.ExportToXml(XmlFile("TimeCharge"), TimeChargePackage.ReadFromBinary(DataFile("TimeCharge.bin")));
+    }
+
+    private void TimeChargeToBin_Click()
+    {
+        TimeChargePackage.WriteToBinary(BinFile("TimeCharge.bin"), TimeChargePackage.ImportFromXml(XmlFile("TimeCharge")));
+    }
+
+    private void TutorialToXml_Click()
+    {
+        TutorialPackage.ExportToXml(XmlFile("Tutorial/Tutorial.xml"), TutorialPackage.ReadFromBinary(DataFile("Tutorial.bin")));
+    }
+
+    private void TutorialToBin_Click()
+    {
+        TutorialPackage.WriteToBinary(BinFile("Tutorial.bin"), TutorialPackage.ImportFromXml(XmlFile("Tutorial/Tutorial.xml")));
+    }
+
+    private void WorldMapToXml_Click()
+    {
+        var (worlds, areas) = WorldMapPackage.ReadFromBinary(DataFile("WorldMap.bin"));
+        WorldMapPackage.ExportToXml(XmlFile("WorldMap/WorldMap.xml"), XmlFile("WorldMap/AreaMap.xml"), worlds, areas);
+    }
+
+    private void WorlMapToBin_Click()
+    {
+        var (worlds, areas) = WorldMapPackage.ImportFromXml(XmlFile("WorldMap/WorldMap.xml"), XmlFile("WorldMap/AreaMap.xml"));
+        WorldMapPackage.WriteToBinary(BinFile("WorldMap.bin"), worlds, areas);
+    }
+
+    private void WeatherToXml_Click()
+    {
+        WeatherPackage.ExportToXml(XmlFile("Weather/Weather.xml"), WeatherPackage.ReadFromBinary(DataFile("Weather.bin")));
+    }
+
+    private void WeatherToBin_Click()
+    {
+        WeatherPackage.WriteToBinary(BinFile("Weather.bin"), WeatherPackage.ImportFromXml(XmlFile("Weather/Weather.xml")));
+    }
+
+    private void MapRegionToXml_Click()
+    {
+        MapRegionPackage.ExportToXml(MapRegionPackage.ReadFromBinary(DataFile("MapRegion.bin")), XmlFile("MapRegion/MapRegion.xml"), XmlFile("MapRegion/MapLimitEvo.xml"), XmlFile("MapRegion/MapBuffRegion.xml"));
+    }
+
+    private void MapRegionToBin_Click()
+    {
+        MapRegionPackage.WriteToBinary(MapRegionPackage.ImportFromXml(XmlFile("MapRegion/MapRegion.xml"), XmlFile("MapRegion/MapLimitEvo.xml"), XmlFile("MapRegion/MapBuffRegion.xml")), BinFile("MapRegion.bin"));
+    }
+
+    private void SceneToXml_Click()
+    {
+        var (scenes, targets) = ScenePackage.ReadFromBinary(DataFile("Scene.bin"));
+        ScenePackage.ExportToXml(XmlFile("Scene/SceneData.xml"), XmlFile("Scene/SceneTargets.xml"), scenes, targets);
+    }
+
+    private void SceneToBin_Click()
+    {
+        var (scenes, targets) = ScenePackage.ImportFromXml(XmlFile("Scene/SceneData.xml"), XmlFile("Scene/SceneTargets.xml"));
+        ScenePackage.WriteToBinary(BinFile("Scene.bin"), scenes, targets);
+    }
+
+    private void CashShopToXml_Click()
+    {
+        CashShopPackage.ExportToXml(XmlFile("CashShop/CashShopTables.xml"), XmlFile("CashShop/CashShopWebData.xml"), CashShopPackage.ReadFromBinary(DataFile("CashShop.bin")));
+    }
+
+    private void CashShopToBin_Click()
+    {
+        CashShopPackage.WriteToBinary(BinFile("CashShop.bin"), CashShopPackage.ImportFromXml(XmlFile("CashShop/CashShopTables.xml"), XmlFile("CashShop/CashShopWebData.xml")));
+    }
 }
