@@ -144,4 +144,14 @@ public sealed class BinToXml : LegacyConverter
     {
         GotchaPackage.WriteToBinary(BinFile("Gotcha.bin"), GotchaPackage.ImportFromXml(XmlFile("Gotcha")));
     }
+
+    private void PassiveAbilityToXml_Click()
+    {
+        PassiveAbilityPackage.ExportToXml(XmlFile("Passive_Ability/PassiveAbility.xml"), PassiveAbilityPackage.ReadFromBinary(DataFile("Passive_Ability.bin")));
+    }
+
+    private void PassiveAbilityToBin_Click()
+    {
+        PassiveAbilityPackage.WriteToBinary(BinFile("Passive_Ability.bin"), PassiveAbilityPackage.ImportFromXml(XmlFile("Passive_Ability/PassiveAbility.xml")));
+    }
 }
