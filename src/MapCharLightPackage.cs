@@ -450,8 +450,9 @@ public static class MapCharLightPackage
         ];
     }
 
+    // Floats use "R" so they parse back to the same bits; the default format keeps only 7 digits.
     private static void WriteElement(XmlWriter writer, string name, object value)
-        => writer.WriteElementString(name, Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty);
+        => writer.WriteElementString(name, value is float number ? number.ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty);
 
     /// <summary>
     /// A missing element counts as 0. An element that is present but not a number throws
