@@ -54,4 +54,48 @@ public sealed class BinToXml : LegacyConverter
     {
         DigimonParcelPackage.WriteToBinary(BinFile("DigimonParcel.bin"), DigimonParcelPackage.ImportFromXml(XmlFile("DigimonParcel/DigimonParcel.xml")));
     }
+
+    private void DigimonEvoToXml_Click()
+    {
+        DigimonEvo.ExportToXml(XmlFile("DigimonEvo/DigimonEvo.xml"), XmlFile("DigimonEvo/BattleEvo.xml"), DigimonEvo.ReadFromBinary(DataFile("DigimonEvo.bin")));
+    }
+
+    private void DigimonEvoToBin_Click()
+    {
+        DigimonEvo.WriteToBinary(BinFile("DigimonEvo.bin"), DigimonEvo.ImportFromXml(XmlFile("DigimonEvo/DigimonEvo.xml"), XmlFile("DigimonEvo/BattleEvo.xml")));
+    }
+
+    private void NpcToXml_Click()
+    {
+        NpcPackage.ExportToXml(XmlFile("Npc/Npc.xml"), XmlFile("Npc/ModelInfo.xml"), XmlFile("Npc/NpcEvent.xml"), NpcPackage.ReadFromBinary(DataFile("Npc.bin")));
+    }
+
+    private void NpcToBin_Click()
+    {
+        NpcPackage.WriteToBinary(BinFile("Npc.bin"), NpcPackage.ImportFromXml(XmlFile("Npc/Npc.xml"), XmlFile("Npc/ModelInfo.xml"), XmlFile("Npc/NpcEvent.xml")));
+    }
+
+    private void SkillToXml_Click()
+    {
+        var (skills, tamerSkills, areaChecks) = SkillPackage.ReadFromBinary(DataFile("Skill.bin"));
+        SkillPackage.ExportToXml(XmlFile("Skill/Skill.xml"), XmlFile("Skill/TamerSkill.xml"), XmlFile("Skill/AreaCheck.xml"), skills, tamerSkills, areaChecks);
+    }
+
+    private void SkillToBin_Click()
+    {
+        var (skills, tamerSkills, areaChecks) = SkillPackage.ImportFromXml(XmlFile("Skill/Skill.xml"), XmlFile("Skill/TamerSkill.xml"), XmlFile("Skill/AreaCheck.xml"));
+        SkillPackage.WriteToBinary(BinFile("Skill.bin"), skills, tamerSkills, areaChecks);
+    }
+
+    private void InfiniteWarToXml_Click()
+    {
+        var (stageInfos, summonMonsters, dailyRewards, rankRewards, awardNpcs) = InfiniteWarPackage.ReadFromBinary(DataFile("InfiniteWar.bin"));
+        InfiniteWarPackage.ExportToXml(XmlFile("InfiniteWar"), stageInfos, summonMonsters, dailyRewards, rankRewards, awardNpcs);
+    }
+
+    private void InfiniteWarToBin_Click()
+    {
+        var (stageInfos, summonMonsters, dailyRewards, rankRewards, awardNpcs) = InfiniteWarPackage.ImportFromXml(XmlFile("InfiniteWar"));
+        InfiniteWarPackage.WriteToBinary(BinFile("InfiniteWar.bin"), stageInfos, summonMonsters, dailyRewards, rankRewards, awardNpcs);
+    }
 }
