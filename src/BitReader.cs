@@ -42,18 +42,14 @@ public sealed class BitReader : IDisposable
     public void Skip(int count) => ReadBytes(count);
 
     /// <summary>
-    /// Reads a byte-count prefix of prefixSize bytes (1, 2 or 4), then that many bytes decoded with
-    /// encoding. With trimNulls, trailing NUL characters are dropped.
+    /// Reads a byte-count prefix of prefixSize bytes (only the 4-byte Int32 prefix its callers use),
+    /// then that many bytes decoded with encoding. With trimNulls, trailing NUL characters are dropped.
     /// </summary>
     public string ReadString(int prefixSize, bool trimNulls, Encoding encoding)
     {
-        int length = prefixSize switch
-        {
-            1 => ReadByte(),
-            2 => ReadUShort(),
-            4 => ReadInt(),
-            _ => throw new ArgumentOutOfRangeException(nameof(prefixSize), prefixSize, "The prefix is 1, 2 or 4 bytes.")
-        };
+        int length = prefixSize == 4
+            ? ReadInt()
+            : throw new ArgumentOutOfRangeException(nameof(prefixSize), prefixSize, "Only a 4-byte prefix is read.");
         var value = encoding.GetString(ReadBytes(length));
         return trimNulls ? value.TrimEnd('\0') : value;
     }
