@@ -127,10 +127,13 @@ public static class MapListPackage
 
     private static string ReadFixedUnicodeString(BinaryReader reader, int charCount)
     {
-        // ReadBytes returns fewer bytes at the end of the stream; the fatigue read that follows
-        // then throws EndOfStreamException, so a truncated description still fails the read.
-        var bytes = reader.ReadBytes(charCount * 2);
-        return Encoding.Unicode.GetString(bytes).TrimEnd('\0');
+        // The text is read up to its first NUL, so the padding and anything left after the NUL do
+        // not go into the XML. ReadBytes returns fewer bytes at the end of the stream; the fatigue
+        // read that follows then throws EndOfStreamException, so a truncated description still
+        // fails the read.
+        var text = Encoding.Unicode.GetString(reader.ReadBytes(charCount * 2));
+        var terminator = text.IndexOf('\0');
+        return terminator >= 0 ? text.Substring(0, terminator) : text;
     }
 
     private static void WriteFixedUnicodeString(BinaryWriter writer, string value, int charCount)

@@ -131,13 +131,16 @@ public class MapPackagesTests : ConverterTestBase
         Assert.Throws<EndOfStreamException>(() => RunAdvanced("MapListToXml_Click"));
     }
 
-    [Fact]
-    public void MapListDescriptionIsCutToItsFixedWidth()
+    /// <summary>A description is cut to its 128-unit field, and read only up to its first NUL.</summary>
+    [Theory]
+    [InlineData(130, "", 128)]
+    [InlineData(3, "\0xyz", 3)]
+    public void MapListDescriptionIsCutToItsFixedWidthAndFirstNul(int letters, string tail, int lettersInXml)
     {
-        MapListPackage.WriteToBinary(DataFile("MapList.bin"), [new() { s_szDescription = new string('a', 130) }]);
+        MapListPackage.WriteToBinary(DataFile("MapList.bin"), [new() { s_szDescription = new string('a', letters) + tail }]);
 
         RunAdvanced("MapListToXml_Click");
-        Assert.Equal(new string('a', 128), XDocument.Load(XmlFile("MapList/MapList.xml")).Root!.Element("Map")!.Element("s_szDescription")!.Value);
+        Assert.Equal(new string('a', lettersInXml), XDocument.Load(XmlFile("MapList/MapList.xml")).Root!.Element("Map")!.Element("s_szDescription")!.Value);
     }
 
     [Theory]
