@@ -143,4 +143,17 @@ public class PackageRoundTripTests : PackageTestBase
         Assert.Equal(["https://example.invalid/a"], Values("CashShop/CashShopWebData.xml", "sWebLinkUrl"));
         AssertBinKeptEveryByte("CashShop");
     }
+
+    [Fact]
+    public void ServerTransferConvertsBothWays()
+    {
+        ConvertBothWays("ServerTransfer");
+        Assert.Equal(["1", "2"], Values("ServerTransfer/ServerTransfer.xml", "ServerIndex"));
+        Assert.Equal(["true", "false"], Values("ServerTransfer/ServerTransfer.xml", "Enable"));
+        Assert.Equal(["North", "South"], Values("ServerTransfer/ServerTransfer.xml", "ServerName"));
+        Assert.Equal([2, 2], All("ServerTransfer/ServerTransfer.xml", "ServerTransfer").Select(server => server.Descendants("Limit").Count()));
+        Assert.Equal(["1", "2", "3", "4"], Values("ServerTransfer/ServerTransfer.xml", "LimitType"));
+        Assert.Equal(["100", "5000000000", "7", "18446744073709551615"], Values("ServerTransfer/ServerTransfer.xml", "LimitValue"));
+        AssertBinKeptEveryByte("ServerTransfer");
+    }
 }

@@ -4,7 +4,7 @@ using Xunit;
 namespace BinXmlConverter.Tests;
 
 /// <summary>
-/// The twelve packages of the second half of issue 3: for each, its BIN, the two handler names the
+/// The twelve packages of the second half of issue 3, and ServerTransfer: for each, its BIN, the two handler names the
 /// form passes, the converter the form calls, and a small sample BIN in DATA written through the
 /// package's own model classes and writer, with at least two records.
 /// </summary>
@@ -26,6 +26,7 @@ public abstract class PackageTestBase : ConverterTestBase
         ["MapRegion"] = new("MapRegion.bin", "MapRegionToXml_Click", "MapRegionToBin_Click", RunAdvanced, WriteMapRegion),
         ["Scene"] = new("Scene.bin", "SceneToXml_Click", "SceneToBin_Click", RunAdvanced, WriteScene),
         ["CashShop"] = new("CashShop.bin", "CashShopToXml_Click", "CashShopToBin_Click", RunAdvanced, WriteCashShop),
+        ["ServerTransfer"] = new("ServerTransfer.bin", "ServerTransferToXml_Click", "ServerTransferToBin_Click", RunAdvanced, WriteServerTransfer),
     };
 
     /// <summary>Writes the package's sample BIN into DATA and runs BIN -> XML.</summary>
@@ -173,5 +174,16 @@ public abstract class PackageTestBase : ConverterTestBase
         var web = new CashShopPackage.WebDataTableEntry { TableType = 1 };
         web.Entries.Add(new() { sWebImageFile = "banner.png", sWebLinkUrl = "https://example.invalid/a" });
         CashShopPackage.WriteToBinary(DataFile("CashShop.bin"), new CashShopPackage.CashShopPackageData { Tables = [table], WebDataTables = [web] });
+    }
+
+    private static void WriteServerTransfer()
+    {
+        var first = new ServerTransferPackage.TransferServerEntry { ServerIndex = 1, Enable = true, ServerName = "North" };
+        first.Limits.Add(new() { LimitType = 1, LimitValue = 100 });
+        first.Limits.Add(new() { LimitType = 2, LimitValue = 5000000000 });
+        var second = new ServerTransferPackage.TransferServerEntry { ServerIndex = 2, ServerName = "South" };
+        second.Limits.Add(new() { LimitType = 3, LimitValue = 7 });
+        second.Limits.Add(new() { LimitType = 4, LimitValue = ulong.MaxValue });
+        ServerTransferPackage.WriteToBinary(DataFile("ServerTransfer.bin"), [first, second]);
     }
 }

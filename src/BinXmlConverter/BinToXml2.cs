@@ -209,6 +209,16 @@ public sealed class BinToXml2 : LegacyConverter
         CashShopPackage.WriteToBinary(BinFile("CashShop.bin"), CashShopPackage.ImportFromXml(XmlFile("CashShop/CashShopTables.xml"), XmlFile("CashShop/CashShopWebData.xml")));
     }
 
+    private void ServerTransferToXml_Click()
+    {
+        ServerTransferPackage.ExportToXml(XmlFile("ServerTransfer/ServerTransfer.xml"), ServerTransferPackage.ReadFromBinary(DataFile("ServerTransfer.bin")));
+    }
+
+    private void ServerTransferToBin_Click()
+    {
+        ServerTransferPackage.WriteToBinary(BinFile("ServerTransfer.bin"), ServerTransferPackage.ImportFromXml(XmlFile("ServerTransfer/ServerTransfer.xml")));
+    }
+
     private void MastercardToXml_Click()
     {
         Mastercard.ExportMastercardToXml(XmlFile("MasterCard"), Mastercard.ExportMastercardFromBinary(DataFile("MasterCard.bin")));

@@ -688,6 +688,18 @@ public sealed partial class ConverterSuiteForm : Form
                 "Clean package rebuilt from the real client hierarchy: table type, main category, subcategory, product group, product, then web data. Discord XML remains reference only.",
                 () => _legacyAdvanced.InvokeLegacyAction("CashShopToXml_Click"),
                 () => _legacyAdvanced.InvokeLegacyAction("CashShopToBin_Click")),
+            Profile(
+                "ServerTransfer",
+                "Server Transfer",
+                "ServerTransfer.bin",
+                "UI",
+                "Converts ServerTransfer.bin package.",
+                "LibProj/CsFileTable/ServerRelocateTable.h; LibProj/CsFileTable/ServerRelocateTable.cpp",
+                new[] { @"DATA/ServerTransfer.bin" },
+                new[] { @"XML/ServerTransfer/ServerTransfer.xml" },
+                "1 XML file verified from grouped server transfer data with nested limit rows.",
+                () => _legacyAdvanced.InvokeLegacyAction("ServerTransferToXml_Click"),
+                () => _legacyAdvanced.InvokeLegacyAction("ServerTransferToBin_Click")),
         });
 
         // This must run after the explicit profiles are added, since it skips every key already
@@ -697,7 +709,7 @@ public sealed partial class ConverterSuiteForm : Form
 
     /// <summary>
     /// Adds a profile with no actions for each catalog package that has no explicit profile, for
-    /// example ServerTransfer. Its conversion buttons stay disabled, while Validate still checks
+    /// example TamerList. Its conversion buttons stay disabled, while Validate still checks
     /// its single DATA input.
     /// </summary>
     private void AddPlaceholderProfilesForUnimplementedPackages()
