@@ -1067,20 +1067,29 @@ public sealed partial class ConverterSuiteForm : Form
     }
 
     /// <summary>
-    /// Opens a root folder in the shell file browser.
+    /// Opens a root folder in the desktop's file browser.
     /// </summary>
     private void OpenFolder(string path)
     {
         // The folder is created first, so opening it never fails because it is missing. As a side
         // effect, the button creates an empty root.
         Directory.CreateDirectory(path);
-        // UseShellExecute must be true for a folder path to open in the default file browser. With
-        // false, .NET would try to start the folder itself as a program.
-        Process.Start(new ProcessStartInfo
+        // Mono on Linux cannot shell-open a folder (it throws Win32Exception), so there the folder
+        // goes straight to xdg-open.
+        if (Environment.OSVersion.Platform == PlatformID.Unix)
         {
-            FileName = path,
-            UseShellExecute = true
-        });
+            Process.Start(new ProcessStartInfo("xdg-open", $"\"{path}\"") { UseShellExecute = false });
+        }
+        else
+        {
+            // UseShellExecute must be true for a folder path to open in the default file browser.
+            // With false, .NET would try to start the folder itself as a program.
+            Process.Start(new ProcessStartInfo
+            {
+                FileName = path,
+                UseShellExecute = true
+            });
+        }
         Log($"Opened folder: {path}");
     }
 
