@@ -48,8 +48,8 @@ public static class Achieve
 
     public static void ExportToXml(string achieveXmlPath, string headerXmlPath, AchieveHeaderEntry[] headers, AchieveEntry[] achieves)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(achieveXmlPath)!);
-        Directory.CreateDirectory(Path.GetDirectoryName(headerXmlPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(achieveXmlPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(headerXmlPath))!);
 
         SaveXml(achieveXmlPath, new XElement("AchieveTable",
             achieves.Select(entry => new XElement("Achieve",
@@ -80,7 +80,7 @@ public static class Achieve
 
     public static void WriteToBinary(string outputFile, AchieveHeaderEntry[] headers, AchieveEntry[] achieves)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         using BinaryWriter writer = new(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
 

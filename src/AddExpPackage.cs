@@ -35,7 +35,7 @@ public static class AddExpPackage
 
     public static void ExportToXml(string outputFile, AddExpEntry[] entries)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
         XElement root = new("AddExpTable",
             entries.Select(entry => new XElement("AddExp",
                 new XElement("Exp", entry.Exp.ToString(CultureInfo.InvariantCulture)))));
@@ -60,7 +60,7 @@ public static class AddExpPackage
 
     public static void WriteToBinary(string outputFile, AddExpEntry[] entries)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
         using BinaryWriter writer = new(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
 
         writer.Write(entries.Length);

@@ -86,13 +86,13 @@ namespace BinXmlConverter.Classes
         }
 
         /// <summary>
-        /// FileMode.Create truncates an existing file. filePath must include a directory part,
-        /// because GetDirectoryName gives an empty string for a bare file name and CreateDirectory
-        /// rejects that.
+        /// FileMode.Create truncates an existing file. filePath is made a full path first, because
+        /// GetDirectoryName gives an empty string for a bare file name and CreateDirectory rejects
+        /// that.
         /// </summary>
         public static void WriteToBinary(string filePath, BattleModeGroup[] battleInfos, BattleRewardGroup[] rewardInfos, BattleEnterableGroup[] enterableInfos)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath))!);
             using var stream = File.Open(filePath, FileMode.Create, FileAccess.Write, FileShare.None);
             using var writer = new BinaryWriter(stream);
 
@@ -104,7 +104,7 @@ namespace BinXmlConverter.Classes
 
         public static void ExportBattleInfoToXml(string filePath, BattleModeGroup[] groups)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath))!);
             var settings = CreateWriterSettings();
             using var writer = XmlWriter.Create(filePath, settings);
             writer.WriteStartDocument();
@@ -143,7 +143,7 @@ namespace BinXmlConverter.Classes
 
         public static void ExportBattleRewardToXml(string filePath, BattleRewardGroup[] groups)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath))!);
             var settings = CreateWriterSettings();
             using var writer = XmlWriter.Create(filePath, settings);
             writer.WriteStartDocument();
@@ -169,7 +169,7 @@ namespace BinXmlConverter.Classes
 
         public static void ExportBattleEnterableToXml(string filePath, BattleEnterableGroup[] groups)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath))!);
             var settings = CreateWriterSettings();
             using var writer = XmlWriter.Create(filePath, settings);
             writer.WriteStartDocument();

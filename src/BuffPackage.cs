@@ -38,7 +38,7 @@ public static class BuffPackage
 
     public static void ExportToXml(string outputFile, BuffEntry[] buffs)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
         XElement root = new("BuffTable",
             buffs.Select(buff => new XElement("Buff",
                 new XElement("BuffId", buff.BuffId.ToString(CultureInfo.InvariantCulture)))));
@@ -64,7 +64,7 @@ public static class BuffPackage
 
     public static void WriteToBinary(string outputFile, BuffEntry[] buffs)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
         using BinaryWriter writer = new(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
 
         writer.Write(buffs.Length);

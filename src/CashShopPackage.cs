@@ -163,8 +163,8 @@ public static class CashShopPackage {
     public static void ExportToXml(string tablesXmlPath, string webDataXmlPath, CashShopPackageData package) {
         // GetDirectoryName returns null for a root path, and CreateDirectory throws on that, so
         // these paths need a parent directory.
-        Directory.CreateDirectory(Path.GetDirectoryName(tablesXmlPath)!);
-        Directory.CreateDirectory(Path.GetDirectoryName(webDataXmlPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(tablesXmlPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(webDataXmlPath))!);
 
         var tablesRoot = new XElement("CashShopTables");
         foreach (var table in package.Tables) {
@@ -363,7 +363,7 @@ public static class CashShopPackage {
     /// file.
     /// </summary>
     public static void WriteToBinary(string outputPath, CashShopPackageData package) {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
         using var writer = new BinaryWriter(File.Open(outputPath, FileMode.Create, FileAccess.Write, FileShare.None));
         // Counts are written from the current list sizes, so items added or removed after an

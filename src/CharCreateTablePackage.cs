@@ -67,9 +67,9 @@ public static class CharCreateTablePackage
     public static void ExportToXml(string tamerXmlPath, string digimonXmlPath, TamerCreateEntry[] tamers, DigimonCreateEntry[] digimons)
     {
         // GetDirectoryName returns an empty string for a bare file name, and CreateDirectory
-        // throws on an empty string, so both paths need a directory part.
-        Directory.CreateDirectory(Path.GetDirectoryName(tamerXmlPath)!);
-        Directory.CreateDirectory(Path.GetDirectoryName(digimonXmlPath)!);
+        // throws on an empty string, so both paths are made full paths first.
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(tamerXmlPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(digimonXmlPath))!);
 
         WriteTamerXml(tamerXmlPath, tamers);
         WriteDigimonXml(digimonXmlPath, digimons);
@@ -84,7 +84,7 @@ public static class CharCreateTablePackage
 
     public static void WriteToBinary(string outputFile, TamerCreateEntry[] tamers, DigimonCreateEntry[] digimons)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         using var writer = new BinaryWriter(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
 

@@ -57,8 +57,8 @@ public static class CuidPackage
 
     public static void ExportToXml(string idXmlPath, string chatXmlPath, CuidIdEntry[] ids, CuidChatEntry[] chats)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(idXmlPath)!);
-        Directory.CreateDirectory(Path.GetDirectoryName(chatXmlPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(idXmlPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(chatXmlPath))!);
 
         WriteIdXml(idXmlPath, ids);
         WriteChatXml(chatXmlPath, chats);
@@ -73,7 +73,7 @@ public static class CuidPackage
 
     public static void WriteToBinary(string outputFile, CuidIdEntry[] ids, CuidChatEntry[] chats)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         using var writer = new BinaryWriter(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
 

@@ -421,7 +421,7 @@ public static class DMBasePackage
 
     public static void WriteToBinary(string outputPath, Package package)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
         using var writer = new BinaryWriter(File.Open(outputPath, FileMode.Create, FileAccess.Write, FileShare.None));
 

@@ -74,7 +74,7 @@ public static class DataExchangePackage
 
     public static void ExportToXml(string filePath, ExchangeGroup[] groups)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath))!);
 
         var settings = new XmlWriterSettings
         {
@@ -144,7 +144,7 @@ public static class DataExchangePackage
 
     public static void WriteToBinary(string outputFile, ExchangeGroup[] groups)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         using var writer = new BinaryWriter(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
         writer.Write(groups.Length);

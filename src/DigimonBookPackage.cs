@@ -95,7 +95,7 @@ public static class DigimonBookPackage
 
     public static void WriteToBinary(string outputFile, BookInfoEntry[] bookInfos, EncyclopediaExceptionEntry[] exceptions, DeckOptionEntry[] deckOptions, DeckCompositionEntry[] deckCompositions)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         using BinaryWriter writer = new(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
 

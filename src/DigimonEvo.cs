@@ -93,13 +93,13 @@ public static class DigimonEvo
     }
 
     /// <summary>
-    /// The ! assumes both paths have a directory part. A bare file name makes GetDirectoryName
-    /// return an empty string, and CreateDirectory throws on that.
+    /// Both paths are made full paths first. A bare file name makes GetDirectoryName return an
+    /// empty string, and CreateDirectory throws on that.
     /// </summary>
     public static void ExportToXml(string digimonOutputPath, string battleOutputPath, DigimonEvolutionPackage package)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(digimonOutputPath)!);
-        Directory.CreateDirectory(Path.GetDirectoryName(battleOutputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(digimonOutputPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(battleOutputPath))!);
 
         SaveXDocument(BuildDigimonDocument(package), digimonOutputPath);
         SaveXDocument(BuildBattleDocument(package), battleOutputPath);
@@ -260,7 +260,7 @@ public static class DigimonEvo
 
     public static void WriteToBinary(string outputPath, DigimonEvolutionPackage package)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
         // FileMode.Create truncates any existing file, so a write that fails partway leaves a
         // truncated file.

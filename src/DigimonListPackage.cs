@@ -34,7 +34,7 @@ public static class DigimonListPackage
 
     public static void ExportToXml(string outputFile, DigimonEntry[] digimons)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
         XElement root = new("DigimonListTable",
             digimons.Select(digimon => new XElement("Digimon",
                 new XElement("DigimonId", digimon.DigimonId.ToString(CultureInfo.InvariantCulture)))));
@@ -60,7 +60,7 @@ public static class DigimonListPackage
 
     public static void WriteToBinary(string outputFile, DigimonEntry[] digimons)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
         using BinaryWriter writer = new(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
 
         writer.Write(digimons.Length);

@@ -33,7 +33,7 @@ public static class DigimonParcelPackage
 
     public static void ExportToXml(string outputFile, ParcelDigimon[] digimons)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         XmlWriterSettings settings = new()
         {
@@ -75,7 +75,7 @@ public static class DigimonParcelPackage
 
     public static void WriteToBinary(string outputFile, ParcelDigimon[] digimons)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         using BinaryWriter writer = new(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
 

@@ -64,7 +64,7 @@ public static class ExtraExchanges
 
     public static void ExportToXml(string outputFile, NpcGroup[] groups)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         var settings = new XmlWriterSettings
         {
@@ -125,7 +125,7 @@ public static class ExtraExchanges
 
     public static void WriteToBinary(string outputFile, NpcGroup[] groups)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         using var writer = new BinaryWriter(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
         writer.Write(groups.Length);

@@ -89,7 +89,7 @@ public static class GotchaPackage
     /// </summary>
     public static void WriteToBinary(string outputFile, Package package)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         using var writer = new BinaryWriter(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
 

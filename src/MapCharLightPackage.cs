@@ -99,9 +99,9 @@ public static class MapCharLightPackage
 
     public static void ExportToXml(Group[] groups, string filePath)
     {
-        // filePath must include a directory part. For a bare file name the directory is empty and
+        // filePath is made a full path first. For a bare file name the directory is empty and
         // CreateDirectory throws.
-        Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath))!);
 
         var settings = new XmlWriterSettings
         {
@@ -218,7 +218,7 @@ public static class MapCharLightPackage
 
     public static void WriteToBinary(Group[] groups, string filePath)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath))!);
 
         // FileMode.Create overwrites an existing file.
         using var writer = new BinaryWriter(File.Open(filePath, FileMode.Create, FileAccess.Write));

@@ -61,7 +61,7 @@ public static class MapListPackage
 
     public static void ExportToXml(string outputFile, MapListInfo[] maps)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         var settings = new XmlWriterSettings
         {
@@ -109,7 +109,7 @@ public static class MapListPackage
 
     public static void WriteToBinary(string outputFile, MapListInfo[] maps)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         using var writer = new BinaryWriter(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
         writer.Write(maps.Length);

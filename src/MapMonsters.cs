@@ -75,7 +75,7 @@ namespace BinXmlConverter.Classes {
         /// counts from the child elements it finds.
         /// </summary>
         public static void ExportMapMonstersToXml(MapMonsters.FileGroup[] fileGroups, string filePath) {
-            Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath))!);
 
             // UTF-8 without a byte-order mark.
             XmlWriterSettings settings = new XmlWriterSettings {
@@ -182,7 +182,7 @@ namespace BinXmlConverter.Classes {
         /// always match what follows.
         /// </summary>
         public static void WriteMapMonstersToBinary(MapMonsters.FileGroup[] fileGroups, string filePath) {
-            Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath))!);
 
             using BinaryWriter writer = new BinaryWriter(File.Open(filePath, FileMode.Create, FileAccess.Write, FileShare.None));
             // BinaryWriter writes ints little-endian, matching what BinaryReader reads back.

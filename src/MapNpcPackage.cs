@@ -46,7 +46,7 @@ public static class MapNpcPackage
 
     public static void ExportToXml(string outputFile, MapNpcInfo[] npcs)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         var settings = new XmlWriterSettings
         {
@@ -85,7 +85,7 @@ public static class MapNpcPackage
 
     public static void WriteToBinary(string outputFile, MapNpcInfo[] npcs)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         using var writer = new BinaryWriter(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
         writer.Write(npcs.Length);

@@ -71,7 +71,7 @@ public static class MapObjectPackage
 
     public static void ExportToXml(string outputFile, MapGroup[] groups)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         var settings = new XmlWriterSettings
         {
@@ -145,7 +145,7 @@ public static class MapObjectPackage
 
     public static void WriteToBinary(string outputFile, MapGroup[] groups)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         using var writer = new BinaryWriter(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
         writer.Write(groups.Length);

@@ -59,7 +59,7 @@ public static class MapPortalPackage
 
     public static void ExportToXml(string outputFile, PortalGroup[] groups)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         var settings = new XmlWriterSettings
         {
@@ -133,7 +133,7 @@ public static class MapPortalPackage
 
     public static void WriteToBinary(string outputFile, PortalGroup[] groups)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         using var writer = new BinaryWriter(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
         writer.Write(groups.Length);

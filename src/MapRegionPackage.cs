@@ -127,9 +127,8 @@ public static class MapRegionPackage
     }
 
     /// <summary>
-    /// Writes each section to its own XML file. Only the directory of the region file is created,
-    /// so the other two paths must already have existing directories. All numbers use the invariant
-    /// culture so that ImportFromXml parses them back the same way on any locale.
+    /// Writes each section to its own XML file, creating the directory of each. All numbers use the
+    /// invariant culture so that ImportFromXml parses them back the same way on any locale.
     /// </summary>
     public static void ExportToXml(
         MapRegionData data,
@@ -137,7 +136,9 @@ public static class MapRegionPackage
         string limitEvoXmlPath,
         string buffRegionXmlPath)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(regionXmlPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(regionXmlPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(limitEvoXmlPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(buffRegionXmlPath))!);
 
         var regionRoot = new XElement("MapRegionTable",
             data.RegionGroups.Select(group =>
@@ -307,7 +308,7 @@ public static class MapRegionPackage
     /// </summary>
     public static void WriteToBinary(MapRegionData data, string outputPath)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
         using var writer = new BinaryWriter(File.Open(outputPath, FileMode.Create, FileAccess.Write, FileShare.None));
 

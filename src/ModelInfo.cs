@@ -35,7 +35,7 @@ public static class ModelInfo
 
     public static void ExportToXml(string outputFile, ModelEntry[] models)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
         XElement root = new("ModelInfoTable",
             models.Select(model => new XElement("ModelInfo",
                 new XElement("ModelId", model.ModelId.ToString(CultureInfo.InvariantCulture)))));
@@ -61,7 +61,7 @@ public static class ModelInfo
 
     public static void WriteToBinary(string outputFile, ModelEntry[] models)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
         using BinaryWriter writer = new(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
 
         writer.Write(models.Length);

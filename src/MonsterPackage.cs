@@ -94,7 +94,7 @@ public static class MonsterPackage
 
     public static void WriteToBinary(string outputFile, MonsterEntry[] monsters, MonsterHitEntry[] hits, MonsterSkillEntry[] skills, MonsterSkillTermEntry[] skillTerms)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
 
         using BinaryWriter writer = new(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
 

@@ -150,9 +150,9 @@ public static class NaturePackage
 
     public static void ExportToXml(NatureData data, string natureXmlPath, string baseElementXmlPath)
     {
-        // Only the nature XML's directory is created, so the base-element path must point to a
-        // directory that already exists.
-        Directory.CreateDirectory(Path.GetDirectoryName(natureXmlPath)!);
+        // Both directories are created, so the two files may sit in different folders.
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(natureXmlPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(baseElementXmlPath))!);
 
         XElement natureRoot = new("NatureTable");
         foreach (NatureEntry entry in data.Natures)

@@ -115,8 +115,9 @@ public static class NewElementPackage
 
     public static void ExportToXml(NewElementData data, string attributeXmlPath, string natureXmlPath)
     {
-        // Only the attribute XML's directory is created here.
-        Directory.CreateDirectory(Path.GetDirectoryName(attributeXmlPath)!);
+        // Both directories are created, so the two files may sit in different folders.
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(attributeXmlPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(natureXmlPath))!);
 
         XElement attributeRoot = new("AttributeTypeUITable",
             data.AttributeTypes.Select(entry => new XElement("AttributeTypeUI",

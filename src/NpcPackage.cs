@@ -115,7 +115,7 @@ public static class NpcPackage
     {
         // The target directory must exist before File.Open; FileMode.Create overwrites any
         // existing file.
-        Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath))!);
 
         using BinaryWriter writer = new(File.Open(filePath, FileMode.Create, FileAccess.Write, FileShare.None));
         // Counts are written as Int32, the same width the reader expects for each section header.
@@ -178,8 +178,7 @@ public static class NpcPackage
     }
 
     /// <summary>
-    /// Writes three files. Only the directory of npcXmlPath is created, so the other two paths must
-    /// point to existing directories.
+    /// Writes three files, creating the directory of each.
     /// </summary>
     public static void ExportToXml(
         string npcXmlPath,
@@ -187,7 +186,9 @@ public static class NpcPackage
         string eventXmlPath,
         PackageData package)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(npcXmlPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(npcXmlPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(modelXmlPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(eventXmlPath))!);
 
         XElement npcRoot = new("NpcTable",
             package.Npcs.Select(entry =>

@@ -71,7 +71,7 @@ public static class PassiveAbilityPackage
 
     public static void WriteToBinary(string filePath, List<PassiveTypeGroup> groups)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath))!);
         // Duplicate Type values throw here. Groups whose Type is outside the range are ignored
         // when writing.
         Dictionary<int, PassiveTypeGroup> lookup = groups.ToDictionary(group => group.Type);
@@ -96,7 +96,7 @@ public static class PassiveAbilityPackage
 
     public static void ExportToXml(string filePath, List<PassiveTypeGroup> groups)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath))!);
         // The unused bytes are not exported. Only the four entry fields round-trip.
         XElement root = new XElement("PassiveAbilityTable",
             groups.Select(group => new XElement("PassiveType",

@@ -157,9 +157,9 @@ public static class QuestPackage
     /// </summary>
     public static void ExportToXml(QuestEntry[] entries, string outputPath)
     {
-        // The null-forgiving operator assumes outputPath has a directory part. A root path makes
+        // The null-forgiving operator assumes outputPath is not a root path. A root path makes
         // GetDirectoryName return null, and CreateDirectory then throws.
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
         var doc = new XElement("QuestTable",
             entries.Select(entry => new XElement("Quest",
@@ -335,7 +335,7 @@ public static class QuestPackage
     /// </summary>
     public static void WriteToBinary(string outputPath, QuestEntry[] entries)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
         using var writer = new BinaryWriter(File.Open(outputPath, FileMode.Create, FileAccess.Write, FileShare.None));
         writer.Write(entries.Length);

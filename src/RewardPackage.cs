@@ -65,7 +65,7 @@ public static class RewardPackage
 
     public static void ExportToXml(string outputPath, RewardServerGroup[] groups)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
         var root = new XElement("RewardTable");
 
@@ -140,7 +140,7 @@ public static class RewardPackage
 
     public static void WriteToBinary(string outputPath, RewardServerGroup[] groups)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
         using var stream = File.Open(outputPath, FileMode.Create, FileAccess.Write, FileShare.None);
         using var writer = new BinaryWriter(stream);

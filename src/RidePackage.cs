@@ -43,7 +43,7 @@ public static class RidePackage
 
     public static void ExportToXml(string outputFile, RideEntry[] rides)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
         XElement root = new("RideTable",
             rides.Select(ride => new XElement("Ride",
                 new XElement("DigimonId", ride.DigimonId.ToString(CultureInfo.InvariantCulture)),
@@ -72,7 +72,7 @@ public static class RidePackage
 
     public static void WriteToBinary(string outputFile, RideEntry[] rides)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputFile)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile))!);
         using BinaryWriter writer = new(File.Open(outputFile, FileMode.Create, FileAccess.Write, FileShare.None));
 
         writer.Write(rides.Length);

@@ -155,8 +155,8 @@ public static class ScenePackage
 
     public static void ExportToXml(string sceneXmlPath, string targetXmlPath, SceneInfoEntry[] scenes, SceneTargetEntry[] targets)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(sceneXmlPath)!);
-        Directory.CreateDirectory(Path.GetDirectoryName(targetXmlPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(sceneXmlPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(targetXmlPath))!);
 
         // Scenes and targets go to two separate files. The scene file is fully written and closed
         // before the target file is opened.
@@ -317,7 +317,7 @@ public static class ScenePackage
 
     public static void WriteToBinary(string filePath, SceneInfoEntry[] scenes, SceneTargetEntry[] targets)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath))!);
 
         using var writer = new BinaryWriter(File.Open(filePath, FileMode.Create, FileAccess.Write, FileShare.None));
         writer.Write(scenes.Length);

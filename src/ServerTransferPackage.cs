@@ -67,7 +67,7 @@ public static class ServerTransferPackage
 
     public static void ExportToXml(string xmlPath, TransferServerEntry[] entries)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(xmlPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(xmlPath))!);
 
         var root = new XElement("ServerTransferTable",
             entries.Select(entry => new XElement("ServerTransfer",
@@ -126,7 +126,7 @@ public static class ServerTransferPackage
 
     public static void WriteToBinary(string outputPath, TransferServerEntry[] entries)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
         using var writer = new BinaryWriter(File.Open(outputPath, FileMode.Create, FileAccess.Write, FileShare.None));
         writer.Write(entries.Length);

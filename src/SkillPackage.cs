@@ -189,11 +189,11 @@ public static class SkillPackage
     /// </summary>
     public static void ExportToXml(string skillXmlPath, string tamerSkillXmlPath, string areaCheckXmlPath, SkillEntry[] skills, TamerSkillEntry[] tamerSkills, AreaCheckEntry[] areaChecks)
     {
-        // The `!` assumes each path has a directory part. A bare file name gives null here, which
-        // Directory.CreateDirectory rejects.
-        Directory.CreateDirectory(Path.GetDirectoryName(skillXmlPath)!);
-        Directory.CreateDirectory(Path.GetDirectoryName(tamerSkillXmlPath)!);
-        Directory.CreateDirectory(Path.GetDirectoryName(areaCheckXmlPath)!);
+        // Each path is made a full path first, so a bare file name has a directory part too. The
+        // `!` assumes no path is a root path, which gives null here.
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(skillXmlPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(tamerSkillXmlPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(areaCheckXmlPath))!);
 
         // Strings are filtered again here because the arrays may come from somewhere other than
         // ReadFromBinary. A character that XML does not allow would make saving throw.
@@ -394,7 +394,7 @@ public static class SkillPackage
     /// </summary>
     public static void WriteToBinary(string outputPath, SkillEntry[] skills, TamerSkillEntry[] tamerSkills, AreaCheckEntry[] areaChecks)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
         using BinaryWriter writer = new(File.Open(outputPath, FileMode.Create, FileAccess.Write, FileShare.None));
 
         // Counts are written as Int32 to match the reader. The record loops must write exactly

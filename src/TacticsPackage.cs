@@ -222,7 +222,7 @@ public static class TacticsPackage
     public static void WriteToBinary(string outputPath, Package package)
     {
         // The "!" assumes the path has a directory part; a root path would give null here.
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
         // FileMode.Create truncates an existing file, so a failure partway through leaves a
         // partial binary at outputPath.
@@ -767,10 +767,12 @@ public static class TacticsPackage
 
     private static string ResolveXmlPath(string inputDirectory, string fileName)
     {
-        // A directory resolves to the named file inside it; any other path, existing or not, is
-        // returned unchanged and left for XElement.Load to fail on.
+        // A directory resolves to the named file inside it, and so does the path of a file in that
+        // directory; a missing path is returned unchanged and left for XElement.Load to fail on.
         if (Directory.Exists(inputDirectory))
             return Path.Combine(inputDirectory, fileName);
+        if (File.Exists(inputDirectory))
+            return Path.Combine(Path.GetDirectoryName(inputDirectory)!, fileName);
 
         return inputDirectory;
     }

@@ -90,11 +90,11 @@ public static class TalkPackage
     {
         // GetDirectoryName returns null for a root path, which would make CreateDirectory throw.
         // Each output file gets its own directory, so the five files can be in different places.
-        Directory.CreateDirectory(Path.GetDirectoryName(talkDigimonPath)!);
-        Directory.CreateDirectory(Path.GetDirectoryName(talkEventPath)!);
-        Directory.CreateDirectory(Path.GetDirectoryName(talkMessagePath)!);
-        Directory.CreateDirectory(Path.GetDirectoryName(talkTipPath)!);
-        Directory.CreateDirectory(Path.GetDirectoryName(talkLoadingTipPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(talkDigimonPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(talkEventPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(talkMessagePath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(talkTipPath))!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(talkLoadingTipPath))!);
 
         SaveXml(talkDigimonPath, new XElement("TalkDigimonArray",
             digimon.Select(entry => new XElement("TalkDigimon",
@@ -196,7 +196,7 @@ public static class TalkPackage
         TalkTipEntry[] tips,
         TalkLoadingTipEntry[] loadingTips)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
         // BinaryWriter writes little-endian values, which matches what BinaryReader expects in
         // ReadFromBinary. FileMode.Create truncates any existing file.

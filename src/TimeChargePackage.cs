@@ -102,8 +102,8 @@ namespace BinXmlConverter.Classes
         /// </summary>
         public static Package ImportFromXml(string inputDirectory)
         {
-            // If inputDirectory is not an existing directory, it is used as the file path for each
-            // table.
+            // If inputDirectory is the path of one of the three files, the tables are read from its
+            // folder.
             string chargeItemPath = ResolveXmlPath(inputDirectory, "ChargeItem.xml");
             string bitCodePath = ResolveXmlPath(inputDirectory, "BitCode.xml");
             string cashCodePath = ResolveXmlPath(inputDirectory, "CashCode.xml");
@@ -155,9 +155,9 @@ namespace BinXmlConverter.Classes
         /// </summary>
         public static void WriteToBinary(string outputPath, Package package)
         {
-            // outputPath needs a directory part, because a bare file name gives an empty directory
+            // outputPath is made a full path first, because a bare file name gives an empty directory
             // name, which Directory.CreateDirectory rejects.
-            Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
             using var stream = File.Open(outputPath, FileMode.Create, FileAccess.Write, FileShare.None);
             using var writer = new BinaryWriter(stream);
@@ -280,9 +280,9 @@ namespace BinXmlConverter.Classes
 
         private static string ResolveXmlPath(string inputDirectory, string fileName)
         {
-            // Declines to combine when given a file path, so a directory and a direct path are
-            // both accepted.
-            return Directory.Exists(inputDirectory) ? Path.Combine(inputDirectory, fileName) : inputDirectory;
+            // A file path stands for its folder, so a directory and a direct path are both accepted
+            // and each table still comes from its own file.
+            return Path.Combine(File.Exists(inputDirectory) ? Path.GetDirectoryName(inputDirectory)! : inputDirectory, fileName);
         }
 
         private static void SaveXml(string path, XElement root)

@@ -56,7 +56,7 @@ namespace BinXmlConverter.Classes
 
         public static void ExportToXml(string outputPath, TutorialEntry[] entries)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
             var root = new XElement("TutorialTable",
                 entries.Select(entry => new XElement("Tutorial",
@@ -87,7 +87,7 @@ namespace BinXmlConverter.Classes
 
         public static void WriteToBinary(string outputPath, TutorialEntry[] entries)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
             // Sorted again here so callers that build the array themselves still get Index order
             // in the file.

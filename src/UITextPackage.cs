@@ -61,7 +61,7 @@ public static class UITextPackage
 
     public static void ExportToXml(string outputPath, UITextEntry[] entries)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
         var root = new XElement(
             "UITexts",
             entries.Select(entry => new XElement(
@@ -87,7 +87,7 @@ public static class UITextPackage
 
     public static void WriteToBinary(string outputPath, UITextEntry[] entries)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
         using var writer = new BinaryWriter(File.Open(outputPath, FileMode.Create, FileAccess.Write, FileShare.None));
         writer.Write(entries.Length);
 

@@ -86,7 +86,7 @@ public static class WeatherPackage
 
     public static void ExportToXml(string outputPath, WeatherGroup[] groups)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
         var root = new XElement(
             "WeatherTable",
             groups.Select(group => new XElement(
@@ -148,7 +148,7 @@ public static class WeatherPackage
 
     public static void WriteToBinary(string outputPath, WeatherGroup[] groups)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
         // Group order in the binary file is the only thing that carries GroupIndex, so groups are
         // written sorted. Gaps or duplicates in the indexes are not kept.
         var orderedGroups = groups.OrderBy(group => group.GroupIndex).ToArray();

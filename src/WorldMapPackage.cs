@@ -111,8 +111,8 @@ namespace BinXmlConverter.Classes
         /// </summary>
         public static void ExportToXml(string worldPath, string areaPath, WorldMapEntry[] worlds, AreaMapEntry[] areas)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(worldPath)!);
-            Directory.CreateDirectory(Path.GetDirectoryName(areaPath)!);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(worldPath))!);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(areaPath))!);
 
             SaveXml(worldPath,
                 new XElement("WorldMapTable",
@@ -184,7 +184,7 @@ namespace BinXmlConverter.Classes
 
         public static void WriteToBinary(string outputPath, WorldMapEntry[] worlds, AreaMapEntry[] areas)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath))!);
 
             // FileMode.Create truncates any existing file, so a failure partway through leaves a
             // partial file behind.

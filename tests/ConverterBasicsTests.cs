@@ -62,6 +62,16 @@ public class ConverterBasicsTests : ConverterTestBase
 
         RunBasic("CharCreateTableToBin_CLick");
         Assert.Equal(File.ReadAllBytes(DataFile("CharCreateTable.bin")), File.ReadAllBytes(BinFile("CharCreateTable.bin")));
+
+        // Bare file names land in the current directory.
+        InDirectory(BinFile(""), () =>
+        {
+            var (bareTamers, bareDigimons) = CharCreateTablePackage.ReadFromBinary(DataFile("CharCreateTable.bin"));
+            CharCreateTablePackage.ExportToXml("TamerCreate.xml", "DigimonCreate.xml", bareTamers, bareDigimons);
+            (bareTamers, bareDigimons) = CharCreateTablePackage.ImportFromXml("TamerCreate.xml", "DigimonCreate.xml");
+            CharCreateTablePackage.WriteToBinary("CharCreateTable.bin", bareTamers, bareDigimons);
+        });
+        Assert.Equal(File.ReadAllBytes(DataFile("CharCreateTable.bin")), File.ReadAllBytes(BinFile("CharCreateTable.bin")));
     }
 
     [Fact]

@@ -28,6 +28,21 @@ public abstract class ConverterTestBase
 
     protected static string BinFile(string fileName) => Path.Combine(AppContext.BaseDirectory, "BIN", fileName);
 
+    /// <summary>Runs an action with the current directory set to a folder, so that relative paths land there.</summary>
+    protected static void InDirectory(string directory, Action action)
+    {
+        var previous = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = directory;
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Environment.CurrentDirectory = previous;
+        }
+    }
+
     /// <summary>Runs a handler on a BinToXml built as the form builds it.</summary>
     protected static void RunBasic(string handlerName)
     {

@@ -38,6 +38,14 @@ public class EvoToElementPackageTests : ConverterTestBase
 
         RunBasic("DigimonEvoToBin_Click");
         AssertBinKept("DigimonEvo.bin");
+
+        // Relative paths, bare or in a folder not made yet, land in the current directory.
+        InDirectory(BinFile(""), () =>
+        {
+            DigimonEvo.ExportToXml("DigimonEvo.xml", "BattleEvo.xml", DigimonEvo.ReadFromBinary(DataFile("DigimonEvo.bin")));
+            DigimonEvo.WriteToBinary("DigimonEvo.bin", DigimonEvo.ImportFromXml("DigimonEvo.xml", "BattleEvo.xml"));
+        });
+        AssertBinKept("DigimonEvo.bin");
     }
 
     [Fact]
@@ -67,6 +75,14 @@ public class EvoToElementPackageTests : ConverterTestBase
         Assert.Equal("6001", Rows("Npc/NpcEvent.xml", "NpcEvent")[0].Descendants("ItemId").Single().Value);
 
         RunBasic("NpcToBin_Click");
+        AssertBinKept("Npc.bin");
+
+        // Relative paths, bare or in a folder not made yet, land in the current directory.
+        InDirectory(BinFile(""), () =>
+        {
+            NpcPackage.ExportToXml("Npc.xml", "Model/ModelInfo.xml", "Event/NpcEvent.xml", NpcPackage.ReadFromBinary(DataFile("Npc.bin")));
+            NpcPackage.WriteToBinary("Npc.bin", NpcPackage.ImportFromXml("Npc.xml", "Model/ModelInfo.xml", "Event/NpcEvent.xml"));
+        });
         AssertBinKept("Npc.bin");
     }
 
@@ -234,6 +250,14 @@ public class EvoToElementPackageTests : ConverterTestBase
 
         RunAdvanced("UitextToBin_Click");
         AssertBinKept("UIText.bin");
+
+        // Relative paths, bare or in a folder not made yet, land in the current directory.
+        InDirectory(BinFile(""), () =>
+        {
+            UITextPackage.ExportToXml("UIText.xml", UITextPackage.ReadFromBinary(DataFile("UIText.bin")));
+            UITextPackage.WriteToBinary("UIText.bin", UITextPackage.ImportFromXml("UIText.xml"));
+        });
+        AssertBinKept("UIText.bin");
     }
 
     [Fact]
@@ -251,6 +275,14 @@ public class EvoToElementPackageTests : ConverterTestBase
         Assert.Equal("1", monsters[0].Element("s_bInsRespon")!.Value);
 
         RunAdvanced("MapMonsterToBin_Click");
+        AssertBinKept("MapMonsterList.bin");
+
+        // Relative paths, bare or in a folder not made yet, land in the current directory.
+        InDirectory(BinFile(""), () =>
+        {
+            MapMonsters.ExportMapMonstersToXml(MapMonsters.ReadMapMonstersFromBinary(DataFile("MapMonsterList.bin")), "MapMonsterList.xml");
+            MapMonsters.WriteMapMonstersToBinary(MapMonsters.ImportMapMonstersFromXml("MapMonsterList.xml"), "MapMonsterList.bin");
+        });
         AssertBinKept("MapMonsterList.bin");
     }
 
@@ -309,6 +341,14 @@ public class EvoToElementPackageTests : ConverterTestBase
 
         RunAdvanced("NatureToBin_Click");
         AssertBinKept("Nature.bin");
+
+        // Relative paths, bare or in a folder not made yet, land in the current directory.
+        InDirectory(BinFile(""), () =>
+        {
+            NaturePackage.ExportToXml(NaturePackage.ReadFromBinary(DataFile("Nature.bin")), "Nature.xml", "Base/BaseElement.xml");
+            NaturePackage.WriteToBinary(NaturePackage.ImportFromXml("Nature.xml", "Base/BaseElement.xml"), "Nature.bin");
+        });
+        AssertBinKept("Nature.bin");
     }
 
     [Fact]
@@ -324,6 +364,14 @@ public class EvoToElementPackageTests : ConverterTestBase
         Assert.Equal(["ui/fire.tga", ""], Rows("New_Element/NatureTypeUI.xml", "NatureTypeUI").Select(e => e.Element("Path")!.Value));
 
         RunAdvanced("NewElementToBin_Click");
+        AssertBinKept("New_Element.bin");
+
+        // Relative paths, bare or in a folder not made yet, land in the current directory.
+        InDirectory(BinFile(""), () =>
+        {
+            NewElementPackage.ExportToXml(NewElementPackage.ReadFromBinary(DataFile("New_Element.bin")), "AttributeTypeUI.xml", "Nature/NatureTypeUI.xml");
+            NewElementPackage.WriteToBinary(NewElementPackage.ImportFromXml("AttributeTypeUI.xml", "Nature/NatureTypeUI.xml"), "New_Element.bin");
+        });
         AssertBinKept("New_Element.bin");
     }
 

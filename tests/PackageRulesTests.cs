@@ -79,6 +79,86 @@ public class PackageRulesTests : PackageTestBase
         AssertNoXmlWritten();
     }
 
+    /// <summary>
+    /// Each package's own BIN -> XML -> BIN, run in the BIN folder with its paths given as bare file
+    /// names, a file in a folder not made yet, or, where the importer takes a folder, the path of one
+    /// of its files.
+    /// </summary>
+    private static readonly Dictionary<string, Action> RoundTripsOnRelativePaths = new()
+    {
+        ["Quest"] = () =>
+        {
+            QuestPackage.ExportToXml(QuestPackage.ReadFromBinary(DataFile("Quest.bin")), "Quest.xml");
+            QuestPackage.WriteToBinary("Quest.bin", QuestPackage.ImportFromXml("Quest.xml"));
+        },
+        ["Reward"] = () =>
+        {
+            RewardPackage.ExportToXml("Reward.xml", RewardPackage.ReadFromBinary(DataFile("Reward.bin")));
+            RewardPackage.WriteToBinary("Reward.bin", RewardPackage.ImportFromXml("Reward.xml"));
+        },
+        ["Tactics"] = () =>
+        {
+            TacticsPackage.ExportToXml("Tactics", TacticsPackage.ReadFromBinary(DataFile("Tactics.bin")));
+            TacticsPackage.WriteToBinary("Tactics.bin", TacticsPackage.ImportFromXml("Tactics/TDBTactic.xml"));
+        },
+        ["Talk"] = () =>
+        {
+            var (digimon, events, messages, tips, loadingTips) = TalkPackage.ReadFromBinary(DataFile("Talk.bin"));
+            TalkPackage.ExportToXml("TalkDigimon.xml", "TalkEvent.xml", "TalkMessage.xml", "TalkTip.xml", "TalkLoadingTip.xml", digimon, events, messages, tips, loadingTips);
+            (digimon, events, messages, tips, loadingTips) = TalkPackage.ImportFromXml("TalkDigimon.xml", "TalkEvent.xml", "TalkMessage.xml", "TalkTip.xml", "TalkLoadingTip.xml");
+            TalkPackage.WriteToBinary("Talk.bin", digimon, events, messages, tips, loadingTips);
+        },
+        ["TimeCharge"] = () =>
+        {
+            TimeChargePackage.ExportToXml("TimeCharge", TimeChargePackage.ReadFromBinary(DataFile("TimeCharge.bin")));
+            TimeChargePackage.WriteToBinary("TimeCharge.bin", TimeChargePackage.ImportFromXml("TimeCharge/ChargeItem.xml"));
+        },
+        ["Tutorial"] = () =>
+        {
+            TutorialPackage.ExportToXml("Tutorial.xml", TutorialPackage.ReadFromBinary(DataFile("Tutorial.bin")));
+            TutorialPackage.WriteToBinary("Tutorial.bin", TutorialPackage.ImportFromXml("Tutorial.xml"));
+        },
+        ["WorldMap"] = () =>
+        {
+            var (worlds, areas) = WorldMapPackage.ReadFromBinary(DataFile("WorldMap.bin"));
+            WorldMapPackage.ExportToXml("WorldMap.xml", "AreaMap.xml", worlds, areas);
+            (worlds, areas) = WorldMapPackage.ImportFromXml("WorldMap.xml", "AreaMap.xml");
+            WorldMapPackage.WriteToBinary("WorldMap.bin", worlds, areas);
+        },
+        ["Weather"] = () =>
+        {
+            WeatherPackage.ExportToXml("Weather.xml", WeatherPackage.ReadFromBinary(DataFile("Weather.bin")));
+            WeatherPackage.WriteToBinary("Weather.bin", WeatherPackage.ImportFromXml("Weather.xml"));
+        },
+        ["MapRegion"] = () =>
+        {
+            MapRegionPackage.ExportToXml(MapRegionPackage.ReadFromBinary(DataFile("MapRegion.bin")), "MapRegion.xml", "Limit/MapLimitEvo.xml", "Buff/MapBuffRegion.xml");
+            MapRegionPackage.WriteToBinary(MapRegionPackage.ImportFromXml("MapRegion.xml", "Limit/MapLimitEvo.xml", "Buff/MapBuffRegion.xml"), "MapRegion.bin");
+        },
+        ["CashShop"] = () =>
+        {
+            CashShopPackage.ExportToXml("CashShopTables.xml", "CashShopWebData.xml", CashShopPackage.ReadFromBinary(DataFile("CashShop.bin")));
+            CashShopPackage.WriteToBinary("CashShop.bin", CashShopPackage.ImportFromXml("CashShopTables.xml", "CashShopWebData.xml"));
+        },
+        ["ServerTransfer"] = () =>
+        {
+            ServerTransferPackage.ExportToXml("ServerTransfer.xml", ServerTransferPackage.ReadFromBinary(DataFile("ServerTransfer.bin")));
+            ServerTransferPackage.WriteToBinary("ServerTransfer.bin", ServerTransferPackage.ImportFromXml("ServerTransfer.xml"));
+        },
+    };
+
+    public static TheoryData<string> PackagesOnRelativePaths => new(RoundTripsOnRelativePaths.Keys);
+
+    [Theory]
+    [MemberData(nameof(PackagesOnRelativePaths))]
+    public void RelativePathsResolveAgainstTheCurrentDirectory(string key)
+    {
+        Packages[key].WriteSample();
+
+        InDirectory(BinFile(""), RoundTripsOnRelativePaths[key]);
+        AssertBinKeptEveryByte(key);
+    }
+
     [Theory]
     [InlineData("Passive_Ability", "Passive_Ability/PassiveAbility.xml", "EvolutionNumber", "40000")]
     [InlineData("Quest", "Quest/Quest.xml", "Level", "40000")]
