@@ -524,11 +524,12 @@ public static class CashShopPackage {
     }
 
     /// <summary>
-    /// XmlConvert.IsXmlChar checks single UTF-16 code units, so both halves of a surrogate pair
-    /// fail it and characters outside the BMP are removed. A null value becomes an empty string.
+    /// XmlConvert.IsXmlChar checks single UTF-16 code units, so both halves of a valid surrogate
+    /// pair are let through beside it and only unpaired ones are removed. A null value becomes an
+    /// empty string.
     /// </summary>
     private static string SanitizeXmlString(string value) =>
-        new string((value ?? string.Empty).Where(System.Xml.XmlConvert.IsXmlChar).ToArray());
+        new string((value ?? string.Empty).Where((c, i) => System.Xml.XmlConvert.IsXmlChar(c) || char.IsSurrogatePair(value!, i) || (i > 0 && char.IsSurrogatePair(value!, i - 1))).ToArray());
 
     /// <summary>
     /// The text is sanitized again on import because a hand-edited XML file could hold character

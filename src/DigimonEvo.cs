@@ -556,9 +556,10 @@ public static class DigimonEvo
         }
 
         var safeValue = new StringBuilder(value.Length);
-        foreach (char ch in value)
+        for (int i = 0; i < value.Length; i++)
         {
-            if (XmlConvert.IsXmlChar(ch))
+            char ch = value[i];
+            if (XmlConvert.IsXmlChar(ch) || char.IsSurrogatePair(value, i) || (i > 0 && char.IsSurrogatePair(value, i - 1)))
             {
                 safeValue.Append(ch);
             }

@@ -447,11 +447,12 @@ public static class MapRegionPackage
             return string.Empty;
 
         var builder = new StringBuilder(value.Length);
-        foreach (var ch in value)
+        for (var i = 0; i < value.Length; i++)
         {
-            // This tests each UTF-16 unit on its own, so both halves of a valid surrogate pair
-            // fail the check and emoji or other supplementary characters are removed.
-            if (XmlConvert.IsXmlChar(ch))
+            // IsXmlChar tests each UTF-16 unit on its own, so both halves of a valid surrogate
+            // pair are let through here; only unpaired ones are removed.
+            var ch = value[i];
+            if (XmlConvert.IsXmlChar(ch) || char.IsSurrogatePair(value, i) || (i > 0 && char.IsSurrogatePair(value, i - 1)))
                 builder.Append(ch);
         }
 

@@ -599,12 +599,13 @@ namespace BinXmlConverter.Classes
             }
 
             StringBuilder sb = new StringBuilder(value.Length);
-            foreach (char c in value)
+            for (int i = 0; i < value.Length; i++)
             {
                 // Characters XML cannot hold, such as control codes, are removed so that the
                 // document can be saved. This is one-way: those characters are absent after a
-                // re-import.
-                if (XmlConvert.IsXmlChar(c))
+                // re-import. Both halves of a valid surrogate pair are kept.
+                char c = value[i];
+                if (XmlConvert.IsXmlChar(c) || char.IsSurrogatePair(value, i) || (i > 0 && char.IsSurrogatePair(value, i - 1)))
                 {
                     sb.Append(c);
                 }

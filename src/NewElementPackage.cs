@@ -224,9 +224,10 @@ public static class NewElementPackage
         }
 
         var builder = new System.Text.StringBuilder(value.Length);
-        foreach (char c in value)
+        for (int i = 0; i < value.Length; i++)
         {
-            if (XmlConvert.IsXmlChar(c))
+            char c = value[i];
+            if (XmlConvert.IsXmlChar(c) || char.IsSurrogatePair(value, i) || (i > 0 && char.IsSurrogatePair(value, i - 1)))
             {
                 builder.Append(c);
             }

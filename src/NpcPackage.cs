@@ -723,9 +723,10 @@ public static class NpcPackage
             return string.Empty;
 
         StringBuilder builder = new(value.Length);
-        foreach (char ch in value)
+        for (int i = 0; i < value.Length; i++)
         {
-            if (XmlConvert.IsXmlChar(ch))
+            char ch = value[i];
+            if (XmlConvert.IsXmlChar(ch) || char.IsSurrogatePair(value, i) || (i > 0 && char.IsSurrogatePair(value, i - 1)))
                 builder.Append(ch);
         }
         return builder.ToString();

@@ -470,11 +470,12 @@ public static class QuestPackage
     }
 
     /// <summary>
-    /// XmlConvert.IsXmlChar checks single chars, so both halves of a surrogate pair are removed
-    /// here, along with control characters XML does not allow.
+    /// XmlConvert.IsXmlChar checks single chars, so both halves of a valid surrogate pair are let
+    /// through beside it; unpaired halves are removed, along with control characters XML does not
+    /// allow.
     /// </summary>
     private static string XmlSafe(string value)
-        => new string((value ?? string.Empty).Where(XmlConvert.IsXmlChar).ToArray());
+        => new string((value ?? string.Empty).Where((c, i) => XmlConvert.IsXmlChar(c) || char.IsSurrogatePair(value!, i) || (i > 0 && char.IsSurrogatePair(value!, i - 1))).ToArray());
 
     private static uint ParseUInt(XElement parent, string name)
     {

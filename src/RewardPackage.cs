@@ -233,7 +233,7 @@ public static class RewardPackage
     }
 
     private static string XmlSafe(string value)
-        => new string((value ?? string.Empty).Where(XmlConvert.IsXmlChar).ToArray());
+        => new string((value ?? string.Empty).Where((c, i) => XmlConvert.IsXmlChar(c) || char.IsSurrogatePair(value!, i) || (i > 0 && char.IsSurrogatePair(value!, i - 1))).ToArray());
 
     private static int ParseInt(XElement parent, string name)
     {

@@ -456,11 +456,12 @@ public static class ScenePackage
             return string.Empty;
 
         var builder = new StringBuilder(value.Length);
-        foreach (var ch in value)
+        for (var i = 0; i < value.Length; i++)
         {
-            // IsXmlChar rejects each surrogate half on its own. Characters outside the Basic
-            // Multilingual Plane are therefore dropped along with control characters.
-            if (XmlConvert.IsXmlChar(ch))
+            // IsXmlChar rejects each surrogate half on its own, so a valid pair is let through
+            // here; unpaired halves are dropped along with control characters.
+            var ch = value[i];
+            if (XmlConvert.IsXmlChar(ch) || char.IsSurrogatePair(value, i) || (i > 0 && char.IsSurrogatePair(value, i - 1)))
                 builder.Append(ch);
         }
 

@@ -186,7 +186,7 @@ public static class ServerTransferPackage
     }
 
     private static string SanitizeXmlString(string value)
-        => new string((value ?? string.Empty).Where(XmlConvert.IsXmlChar).ToArray());
+        => new string((value ?? string.Empty).Where((c, i) => XmlConvert.IsXmlChar(c) || char.IsSurrogatePair(value!, i) || (i > 0 && char.IsSurrogatePair(value!, i - 1))).ToArray());
 
     private static int ReadInt(XElement parent, string name)
     {

@@ -553,7 +553,7 @@ public static class SkillPackage
     /// </summary>
     private static string SanitizeXmlString(string? value)
     {
-        return new string((value ?? string.Empty).Where(XmlConvert.IsXmlChar).ToArray());
+        return new string((value ?? string.Empty).Where((c, i) => XmlConvert.IsXmlChar(c) || char.IsSurrogatePair(value!, i) || (i > 0 && char.IsSurrogatePair(value!, i - 1))).ToArray());
     }
 
     private static int ReadInt(XElement parent, string name)

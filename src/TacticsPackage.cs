@@ -847,11 +847,12 @@ public static class TacticsPackage
             return string.Empty;
 
         var builder = new StringBuilder(value.Length);
-        foreach (var ch in value)
+        for (var i = 0; i < value.Length; i++)
         {
             // Characters that XML cannot carry, such as control codes or lone surrogates, are
             // dropped rather than escaped, so text with them does not come back byte for byte.
-            if (XmlConvert.IsXmlChar(ch))
+            var ch = value[i];
+            if (XmlConvert.IsXmlChar(ch) || char.IsSurrogatePair(value, i) || (i > 0 && char.IsSurrogatePair(value, i - 1)))
                 builder.Append(ch);
         }
 

@@ -418,10 +418,10 @@ public static class TalkPackage
 
     private static string SanitizeXmlString(string? value)
     {
-        // IsXmlChar rejects control characters and also each half of a surrogate pair, so
-        // characters outside the Basic Multilingual Plane are dropped too. This runs on both read
-        // and export, so such text never makes it into the XML.
-        return new string((value ?? string.Empty).Where(XmlConvert.IsXmlChar).ToArray());
+        // IsXmlChar rejects control characters and also each half of a surrogate pair, so a valid
+        // pair is let through beside it and only unpaired halves are dropped. This runs on both
+        // read and export, so such text never makes it into the XML.
+        return new string((value ?? string.Empty).Where((c, i) => XmlConvert.IsXmlChar(c) || char.IsSurrogatePair(value!, i) || (i > 0 && char.IsSurrogatePair(value!, i - 1))).ToArray());
     }
 
     private static int ReadInt(XElement parent, string name)

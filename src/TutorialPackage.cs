@@ -146,9 +146,9 @@ namespace BinXmlConverter.Classes
 
         private static string SanitizeXmlString(string value)
         {
-            // XmlConvert.IsXmlChar rejects control characters and every surrogate code unit, so
-            // characters outside the Basic Multilingual Plane are removed as well.
-            return string.Concat((value ?? string.Empty).Where(XmlConvert.IsXmlChar));
+            // XmlConvert.IsXmlChar rejects control characters and every surrogate code unit, so a
+            // valid surrogate pair is let through beside it; unpaired halves are removed.
+            return string.Concat((value ?? string.Empty).Where((c, i) => XmlConvert.IsXmlChar(c) || char.IsSurrogatePair(value!, i) || (i > 0 && char.IsSurrogatePair(value!, i - 1))));
         }
 
         private static int ReadOptionalInt(XElement parent, string name, int fallback)

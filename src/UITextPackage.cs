@@ -116,12 +116,12 @@ public static class UITextPackage
     }
 
     /// <summary>
-    /// Drops every char XmlConvert rejects, including each half of a surrogate pair. A null value
-    /// gives an empty string.
+    /// Drops every char XmlConvert rejects, but keeps both halves of a valid surrogate pair. A null
+    /// value gives an empty string.
     /// </summary>
     private static string SanitizeXmlString(string value)
     {
-        return new string((value ?? string.Empty).Where(XmlConvert.IsXmlChar).ToArray());
+        return new string((value ?? string.Empty).Where((c, i) => XmlConvert.IsXmlChar(c) || char.IsSurrogatePair(value!, i) || (i > 0 && char.IsSurrogatePair(value!, i - 1))).ToArray());
     }
 
     private static long ReadLong(XElement parent, string name)

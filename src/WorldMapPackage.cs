@@ -275,11 +275,11 @@ namespace BinXmlConverter.Classes
         }
 
         /// <summary>
-        /// This drops any char that XmlConvert.IsXmlChar rejects, such as most control chars and
-        /// unpaired surrogates. Such text cannot be restored on repack.
+        /// This drops the chars that XML cannot hold, such as most control chars and unpaired
+        /// surrogates; a valid surrogate pair is kept. Such text cannot be restored on repack.
         /// </summary>
         private static string SanitizeXmlString(string? value)
-            => new((value ?? string.Empty).Where(XmlConvert.IsXmlChar).ToArray());
+            => new((value ?? string.Empty).Where((c, i) => XmlConvert.IsXmlChar(c) || char.IsSurrogatePair(value!, i) || (i > 0 && char.IsSurrogatePair(value!, i - 1))).ToArray());
 
         private static byte ReadByte(XElement parent, string name)
             => byte.Parse((parent.Element(name) ?? throw new InvalidOperationException("Missing '" + name + "' element.")).Value, CultureInfo.InvariantCulture);
