@@ -124,7 +124,7 @@ public sealed partial class ConverterSuiteForm : Form
 
         // The distance is applied only when both panes can honour their minimums. Otherwise the
         // existing distance is kept rather than forcing an invalid one.
-        if (targetDistance >= LeftPanelMinWidth && targetDistance <= _mainSplit.Width - RightPanelMinWidth)
+        if (targetDistance >= LeftPanelMinWidth && targetDistance <= _mainSplit.Width - RightPanelMinWidth - _mainSplit.SplitterWidth)
         {
             _mainSplit.SplitterDistance = targetDistance;
         }
