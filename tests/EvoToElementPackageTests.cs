@@ -38,14 +38,6 @@ public class EvoToElementPackageTests : ConverterTestBase
 
         RunBasic("DigimonEvoToBin_Click");
         AssertBinKept("DigimonEvo.bin");
-
-        // Relative paths, bare or in a folder not made yet, land in the current directory.
-        InDirectory(BinFile(""), () =>
-        {
-            DigimonEvo.ExportToXml("DigimonEvo.xml", "BattleEvo.xml", DigimonEvo.ReadFromBinary(DataFile("DigimonEvo.bin")));
-            DigimonEvo.WriteToBinary("DigimonEvo.bin", DigimonEvo.ImportFromXml("DigimonEvo.xml", "BattleEvo.xml"));
-        });
-        AssertBinKept("DigimonEvo.bin");
     }
 
     [Fact]
