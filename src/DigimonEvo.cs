@@ -191,10 +191,10 @@ public static class DigimonEvo
                     evolution.EvolutionLinks.Add(new EvolutionLink());
                 }
 
-                var tacticalsElement = evolutionElement.Element("JoGressTacticses");
-                if (tacticalsElement is not null)
+                var tacticsElement = evolutionElement.Element("JoGressTacticses");
+                if (tacticsElement is not null)
                 {
-                    foreach (var tacticElement in tacticalsElement.Elements("Tactic"))
+                    foreach (var tacticElement in tacticsElement.Elements("Tactic"))
                     {
                         // Tactic slots are located by their Index attribute, not by element order.
                         // An out-of-range or missing Index (parsed as 0) is ignored, leaving that

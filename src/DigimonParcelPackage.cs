@@ -17,10 +17,10 @@ public static class DigimonParcelPackage
 
         // The file is a little-endian Int32 count followed by that many UInt32 IDs. A negative
         // count fails at the array allocation, and a short file throws EndOfStreamException.
-        int logCount = reader.ReadInt32();
-        ParcelDigimon[] digimons = new ParcelDigimon[logCount];
+        int count = reader.ReadInt32();
+        ParcelDigimon[] digimons = new ParcelDigimon[count];
         
-        for (int i = 0; i < logCount; i++)
+        for (int i = 0; i < count; i++)
         {
             digimons[i] = new ParcelDigimon
             {

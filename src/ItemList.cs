@@ -273,20 +273,20 @@ public static class ItemList
         }
     }
 
-    private static void SaveValues(string directory, string file, string row, List<ItemValue> rows, string valueName)
+    private static void SaveValues(string directory, string file, string rowName, List<ItemValue> rows, string valueName)
     {
-        SaveXml(directory, file, row, rows, value => [new XElement("ItemId", value.ItemId), new XElement(valueName, value.Value)]);
+        SaveXml(directory, file, rowName, rows, value => [new XElement("ItemId", value.ItemId), new XElement(valueName, value.Value)]);
     }
 
-    private static List<ItemValue> LoadValues(string directory, string file, string row, string valueName)
+    private static List<ItemValue> LoadValues(string directory, string file, string rowName, string valueName)
     {
-        return LoadXml(directory, file, row, element => new ItemValue { ItemId = ParseInt(element, "ItemId"), Value = ParseInt(element, valueName) });
+        return LoadXml(directory, file, rowName, element => new ItemValue { ItemId = ParseInt(element, "ItemId"), Value = ParseInt(element, valueName) });
     }
 
     /// <summary>
     /// Each file has a root named after it plus "Table" and one element a row.
     /// </summary>
-    private static void SaveXml<T>(string directory, string file, string row, List<T> rows, Func<T, object[]> fields)
+    private static void SaveXml<T>(string directory, string file, string rowName, List<T> rows, Func<T, object[]> fields)
     {
         var settings = new XmlWriterSettings
         {
@@ -295,13 +295,13 @@ public static class ItemList
         };
 
         using var writer = XmlWriter.Create(Path.Combine(directory, file + ".xml"), settings);
-        new XElement(file + "Table", rows.Select(value => new XElement(row, fields(value)))).Save(writer);
+        new XElement(file + "Table", rows.Select(value => new XElement(rowName, fields(value)))).Save(writer);
     }
 
-    private static List<T> LoadXml<T>(string directory, string file, string row, Func<XElement, T> read)
+    private static List<T> LoadXml<T>(string directory, string file, string rowName, Func<XElement, T> read)
     {
         var doc = XDocument.Load(Path.Combine(directory, file + ".xml"));
-        return doc.Root?.Elements(row).Select(read).ToList() ?? new List<T>();
+        return doc.Root?.Elements(rowName).Select(read).ToList() ?? new List<T>();
     }
 
     private static XElement ItemElement(string name, Item item)

@@ -13,7 +13,7 @@ public static class ScenePackage
     /// to 209. Bytes 5, 134–135 and 210–211 are never read and are written as zero.
     /// </summary>
     private const int SceneInfoSize = 212;
-    private const int SceneInfoBoolOffset = 4;
+    private const int SceneInfoUseOffset = 4;
     private const int SceneInfoTitleOffset = 6;
     private const int MaxSceneTargets = 5;
     private const int TitleCharCount = 64;
@@ -96,7 +96,7 @@ public static class ScenePackage
             var scene = new SceneInfoEntry
             {
                 s_dwSceneID = BitConverter.ToUInt32(infoBytes, 0),
-                s_bUse = infoBytes[SceneInfoBoolOffset] != 0,
+                s_bUse = infoBytes[SceneInfoUseOffset] != 0,
                 s_szTitle = ReadFixedUnicode(infoBytes, SceneInfoTitleOffset, TitleCharCount),
                 s_nMap = BitConverter.ToInt32(infoBytes, SceneInfoMapOffset),
                 s_nResion = BitConverter.ToInt32(infoBytes, SceneInfoRegionOffset),
@@ -327,7 +327,7 @@ public static class ScenePackage
             // A fresh zeroed buffer per scene keeps the gap bytes and the string padding at zero.
             var infoBytes = new byte[SceneInfoSize];
             Array.Copy(BitConverter.GetBytes(scene.s_dwSceneID), 0, infoBytes, 0, sizeof(uint));
-            infoBytes[SceneInfoBoolOffset] = (byte)(scene.s_bUse ? 1 : 0);
+            infoBytes[SceneInfoUseOffset] = (byte)(scene.s_bUse ? 1 : 0);
             WriteFixedUnicode(infoBytes, SceneInfoTitleOffset, scene.s_szTitle, TitleCharCount);
             Array.Copy(BitConverter.GetBytes(scene.s_nMap), 0, infoBytes, SceneInfoMapOffset, sizeof(int));
             Array.Copy(BitConverter.GetBytes(scene.s_nResion), 0, infoBytes, SceneInfoRegionOffset, sizeof(int));
