@@ -245,8 +245,7 @@ public static class CharCreateTablePackage
     /// </summary>
     private static void WriteSizedAsciiString(BinaryWriter writer, string? value)
     {
-        var normalized = value ?? string.Empty;
-        var data = Encoding.ASCII.GetBytes(normalized);
+        var data = Encoding.ASCII.GetBytes(value ?? string.Empty);
         writer.Write(data.Length);
         if (data.Length > 0)
         {

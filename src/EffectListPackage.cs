@@ -109,8 +109,7 @@ namespace BinXmlConverter.Classes
         {
             // A missing element counts as 0; text that is not an unsigned integer, or exceeds uint
             // range, throws.
-            string value = (string?)element.Element(name) ?? "0";
-            return uint.Parse(value, CultureInfo.InvariantCulture);
+            return uint.Parse((string?)element.Element(name) ?? "0", CultureInfo.InvariantCulture);
         }
 
         private static void WriteFullStringElement(XmlWriter writer, string name, string value)

@@ -106,7 +106,7 @@ public static class QuestPackage
             EnsureNonNegative(compRequireCount, "Quest comp-require count");
             for (int j = 0; j < compRequireCount; j++)
             {
-                var item = new CompRequireEntry
+                entry.CompRequires.Add(new CompRequireEntry
                 {
                     Type = reader.ReadUInt32(),
                     TypeID = reader.ReadUInt32(),
@@ -114,8 +114,7 @@ public static class QuestPackage
                     TargetID = reader.ReadUInt32(),
                     SubValue1 = reader.ReadInt32(),
                     SubValue2 = reader.ReadInt32(),
-                };
-                entry.CompRequires.Add(item);
+                });
             }
 
             int requiteCount = reader.ReadInt32();

@@ -212,8 +212,7 @@ public static class RewardPackage
 
     private static void WriteFixedAsciiString(BinaryWriter writer, string? value, int byteCount)
     {
-        var safe = value ?? string.Empty;
-        var bytes = Encoding.ASCII.GetBytes(safe);
+        var bytes = Encoding.ASCII.GetBytes(value ?? string.Empty);
 
         // The same rule for dates: at most 63 ASCII bytes of text, then at least one null, for
         // exactly 64 bytes.
@@ -259,8 +258,7 @@ public static class RewardPackage
 
     private static string ParseString(XElement parent, string name)
     {
-        var element = parent.Element(name);
-        return element?.Value ?? string.Empty;
+        return parent.Element(name)?.Value ?? string.Empty;
     }
 
     private static void EnsureNonNegative(int value, string label)
