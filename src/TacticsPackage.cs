@@ -906,13 +906,12 @@ public static class TacticsPackage
         public uint Id { get; set; }
         public int s_nDigimonID { get; set; }
         /// <summary>
-        /// The length 2 has to match DataGrades; the read, write and parse loops index up to
-        /// DataGrades - 1.
+        /// One slot per grade; the read, write and parse loops index up to DataGrades - 1.
         /// </summary>
-        public int[] s_nReqItemS_Type { get; set; } = new int[2];
-        public ushort[] s_nReqItemCount { get; set; } = new ushort[2];
-        public byte[] s_nLimitLevel { get; set; } = new byte[2];
-        public byte[] s_nViewWarning { get; set; } = new byte[2];
+        public int[] s_nReqItemS_Type { get; set; } = new int[DataGrades];
+        public ushort[] s_nReqItemCount { get; set; } = new ushort[DataGrades];
+        public byte[] s_nLimitLevel { get; set; } = new byte[DataGrades];
+        public byte[] s_nViewWarning { get; set; } = new byte[DataGrades];
     }
 
     public sealed class TacticsExplainEntry
