@@ -7,7 +7,7 @@ namespace BinXmlConverter.Classes;
 
 /// <summary>
 /// Converts the fixed-record added-experience table. Binary layout: a little-endian Int32 count,
-/// then that many Int32 experience values, the width of the first commit's s_nExp. The record
+/// then that many Int32 experience values, the width of PaneltyInfo's s_nExp. The record
 /// holds only what the package name implies, the experience added.
 /// </summary>
 public static class AddExpPackage

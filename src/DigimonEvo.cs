@@ -609,6 +609,8 @@ public static class DigimonEvo
                     new XElement("EndRot", evolution.EndRot),
                     new XElement("Speed", evolution.Speed),
                     new XElement("AnimationId", evolution.AnimationId),
+                    // Formats StartTime and EndTime with "R" in the invariant culture, so the doubles
+                    // parse back to the exact same bits.
                     new XElement("StartTime", evolution.StartTime.ToString("R", CultureInfo.InvariantCulture)),
                     new XElement("EndTime", evolution.EndTime.ToString("R", CultureInfo.InvariantCulture)),
                     new XElement("R", evolution.R),
@@ -668,8 +670,6 @@ public static class DigimonEvo
                 new XElement("TypeIndex", battleInfo.TypeIndex),
                 new XElement("MaxEP", battleInfo.MaxEP));
 
-            // Formats StartTime and EndTime with "R" in the invariant culture, so the doubles
-            // parse back to the exact same bits.
             foreach (var element in battleInfo.Elements.Take(BattleEvoElementCount))
             {
                 battleElement.Add(new XElement("Element",

@@ -517,7 +517,7 @@ public static class SkillPackage
     /// <summary>
     /// Writes exactly charCount * 2 bytes. The text is truncated to charCount - 1 characters so at
     /// least one NUL always follows it. For example, a 40-character name becomes 31 characters plus
-    /// 33 zero chars, 64 bytes in total.
+    /// one NUL, 64 bytes in total.
     /// </summary>
     private static void WriteFixedUnicodeString(BinaryWriter writer, string value, int charCount)
     {

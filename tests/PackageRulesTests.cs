@@ -5,7 +5,7 @@ using Xunit;
 namespace BinXmlConverter.Tests;
 
 /// <summary>
-/// The checks and rules the twelve packages' handlers rest on: how a bad BIN fails in the reader,
+/// The checks and rules these packages' handlers rest on: how a bad BIN fails in the reader,
 /// how a bad XML value fails before a BIN is written, and the package rules that change what
 /// reaches the other side.
 /// </summary>

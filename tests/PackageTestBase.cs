@@ -4,9 +4,9 @@ using Xunit;
 namespace BinXmlConverter.Tests;
 
 /// <summary>
-/// The twelve packages of the second half of issue 3, and ServerTransfer: for each, its BIN, the two handler names the
-/// form passes, the converter the form calls, and a small sample BIN in DATA written through the
-/// package's own model classes and writer, with at least two records.
+/// The packages below: for each, its BIN, the two handler names the form passes, the converter
+/// the form calls, and a small sample BIN in DATA written through the package's own model classes
+/// and writer, with at least two records.
 /// </summary>
 public abstract class PackageTestBase : ConverterTestBase
 {
